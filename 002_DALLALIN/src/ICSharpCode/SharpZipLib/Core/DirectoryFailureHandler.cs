@@ -1,0 +1,7 @@
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// The kind of method called when a directory scan fails.
+	/// </summary>
+	public delegate void DirectoryFailureHandler(object sender, ScanFailureEventArgs e);
+}

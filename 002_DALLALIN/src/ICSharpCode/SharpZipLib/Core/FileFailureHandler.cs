@@ -1,0 +1,7 @@
+namespace ICSharpCode.SharpZipLib.Core
+{
+	/// <summary>
+	/// The kind of method called when a file scan fails.
+	/// </summary>
+	public delegate void FileFailureHandler(object sender, ScanFailureEventArgs e);
+}
