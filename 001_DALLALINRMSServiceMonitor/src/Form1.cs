@@ -203,7 +203,7 @@ namespace DALLALIN.RMS.ServiceMonitor
                                             // The my.ini path is derived from the exe path. For
                                             // example, "D:\RMS\mysql\bin\mysqld.exe" becomes
                                             // "D:\RMS\mysql\my.ini".
-                                            ResetMysqlCache(Path.Combine(Application.StartupPath, _monitorServiceList[t.Key].Path.Replace(@"bin\mysqld.exe", "my.ini")));
+                                            ResetMysqlCache(Path.Combine(Application.StartupPath, _monitorServiceList[t.Key].Path.Replace(Path.Combine("bin", "mysqld.exe"), "my.ini")));
                                             mysqlFailTimes = 0;
                                         }
                                     }
@@ -439,8 +439,7 @@ namespace DALLALIN.RMS.ServiceMonitor
                     if (string.IsNullOrEmpty(_monitorServiceList[e.RowIndex].CfgExePath))
                     {
                         //读取配置参数
-                        int lastIndex = _monitorServiceList[e.RowIndex].ExeFullName.LastIndexOf('\\');
-                        string path = _monitorServiceList[e.RowIndex].ExeFullName.Remove(lastIndex);
+                        string path = Path.GetDirectoryName(_monitorServiceList[e.RowIndex].ExeFullName);
                         string settingsFile = Path.Combine(path, "Data", "Settings.config");
 
                         switch (_monitorServiceList[e.RowIndex].Name)
@@ -1073,7 +1072,7 @@ namespace DALLALIN.RMS.ServiceMonitor
                                 // A mysqld running from this exe is shut down through mysqladmin
                                 // in the same folder instead of being killed. Other programs are
                                 // killed by process name.
-                                string mysqlDir = _monitorServiceList[serviceIndex].ExeFullName.Remove(_monitorServiceList[serviceIndex].ExeFullName.LastIndexOf('\\'));
+                                string mysqlDir = Path.GetDirectoryName(_monitorServiceList[serviceIndex].ExeFullName);
                                 CloseMysql(Path.Combine(mysqlDir, "mysqladmin"));
                             }
                             else
@@ -1090,8 +1089,47 @@ namespace DALLALIN.RMS.ServiceMonitor
             }
         }
 
+        /// <summary>
+        /// Comments out every setting in my.ini whose key names a cache or the buffer pool
+        /// (query_cache_size, table_open_cache, innodb_buffer_pool_size, ...), so that the next
+        /// start runs on the server's defaults. A missing file is logged, not thrown.
+        /// </summary>
         private void ResetMysqlCache(string mysqlPath)
         {
+            try
+            {
+                if (!File.Exists(mysqlPath))
+                {
+                    LogUtil.Warn("重置MySQL缓存配置：文件" + mysqlPath + "不存在！");
+                    return;
+                }
+                string[] lines = File.ReadAllLines(mysqlPath, Encoding.Default);
+                bool isChanged = false;
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    string line = lines[i].Trim();
+                    int index = line.IndexOf('=');
+                    if (index <= 0 || line.StartsWith("#") || line.StartsWith(";"))
+                    {
+                        continue;
+                    }
+                    string key = line.Substring(0, index).Trim().Replace('-', '_').ToLower();
+                    if (key.Contains("cache") || key.Contains("buffer_pool"))
+                    {
+                        lines[i] = "#" + lines[i];
+                        isChanged = true;
+                        LogUtil.Info("重置MySQL缓存配置：已注释 " + line);
+                    }
+                }
+                if (isChanged)
+                {
+                    File.WriteAllLines(mysqlPath, lines, Encoding.Default);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtil.Error("重置MySQL缓存配置发生异常", ex);
+            }
         }
 
         private void SetCurrentModeRemark()
