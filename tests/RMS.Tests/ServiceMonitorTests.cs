@@ -39,6 +39,24 @@ namespace DALLALIN.RMS.Tests
                 .Descendants("add").First(e => (string)e.Attribute("key") == key).Attribute("value");
         }
 
+        private void EditConfig(Action<XDocument> edit)
+        {
+            string path = _install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config");
+            var config = XDocument.Load(path);
+            edit(config);
+            config.Save(path);
+        }
+
+        private void SetStartMode(string name, int startMode)
+        {
+            EditConfig(c => c.Descendants("add").First(e => (string)e.Attribute("name") == name).SetAttributeValue("startMode", startMode));
+        }
+
+        private bool Runs(string exe)
+        {
+            return _install.Running(exe).Length > 0;
+        }
+
         public void Dispose()
         {
             _host?.Dispose();
@@ -133,9 +151,7 @@ namespace DALLALIN.RMS.Tests
             string mark = _install.PathOf("tool-ran");
             File.WriteAllText(_install.PathOf(@"Service\RMSConfig.sh"), "#!/bin/sh\ntouch " + mark + "\n");
             StandInInstall.Exec("chmod", "+x " + _install.PathOf(@"Service\RMSConfig.sh"));
-            var config = XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"));
-            config.Descendants("add").First(e => (string)e.Attribute("name") == "WebApi").SetAttributeValue("cfgExePath", @"..\Service\RMSConfig.sh");
-            config.Save(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"));
+            EditConfig(c => c.Descendants("add").First(e => (string)e.Attribute("name") == "WebApi").SetAttributeValue("cfgExePath", @"..\Service\RMSConfig.sh"));
             Start();
 
             _host.ClickCell("dgv", "dataGridView1_CellContentClick", "colConfig", 0);
@@ -162,6 +178,93 @@ namespace DALLALIN.RMS.Tests
                 Assert.True(exit.WaitForExit(30000));
                 Assert.Equal(137, exit.ExitCode);
             }
+        }
+    
+        [Fact]
+        public void ExeMode_StartStopButton_StartsAndStopsPrograms()
+        {
+            SetStartMode("WebApi", 2);
+            SetStartMode("Mysql", 2);
+            Start();
+            Assert.True(FormHost.Wait(() => Status()[0] == "停止" && Status()[1] == "停止", 10));
+
+            // WebApi starts through ShellExecute, Mysql through RunExeFile.
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcStart", 0);
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcStart", 1);
+            Assert.True(FormHost.Wait(() => Runs(@"Service\WebApi.exe") && Runs(@"MySql\bin\mysqld.exe"), 10));
+            Assert.True(FormHost.Wait(() => Status()[0] == "运行" && Status()[1] == "运行", 5), string.Join(",", Status()));
+
+            // WebApi is killed by name; mysqld is shut down through its mysqladmin.
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcStart", 0);
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcStart", 1);
+            Assert.True(FormHost.Wait(() => !Runs(@"Service\WebApi.exe") && !Runs(@"MySql\bin\mysqld.exe"), 10));
+            Assert.True(FormHost.Wait(() => Status()[0] == "停止" && Status()[1] == "停止", 5), string.Join(",", Status()));
+        }
+
+        [Fact]
+        public void AutomaticPrograms_AreRestarted_ManualOnesStayStopped()
+        {
+            Start();
+            Assert.True(FormHost.Wait(() => Runs(@"Service\WebApi.exe"), 10));
+            using (Process.Start(_install.PathOf(@"Service\Proxy.exe")))
+            {
+                Assert.True(FormHost.Wait(() => Status()[2] == "运行", 10));
+                _install.Kill(@"Service\WebApi.exe");
+                _install.Kill(@"Service\Proxy.exe");
+                Assert.True(FormHost.Wait(() => Runs(@"Service\WebApi.exe"), 10));
+                Assert.True(FormHost.Wait(() => Status()[2] == "停止", 5));
+                Assert.False(Runs(@"Service\Proxy.exe"));
+            }
+        }
+
+        [Fact]
+        public void MysqlFailingSixTimes_CommentsOutCacheSettings()
+        {
+            // A mysqld that ends at once fails every start the monitor makes.
+            File.Copy("/bin/false", _install.PathOf(@"MySql\bin\mysqld.exe"), true);
+            Start();
+
+            string myIni = _install.PathOf(@"MySql\my.ini");
+            Assert.True(FormHost.Wait(() => File.ReadAllText(myIni).Contains("#query_cache_size"), 30));
+            string[] lines = File.ReadAllLines(myIni);
+            Assert.Contains("#innodb_buffer_pool_size=512M", lines);
+            Assert.Contains("#table_open_cache=2000", lines);
+            Assert.Contains("#thread_cache_size=10", lines);
+            Assert.Contains("max_connections=500", lines);
+            Assert.Contains("innodb_log_file_size=48M", lines);
+        }
+
+        [Fact]
+        public void LogLink_OpensLogFolder_OrProgramFolderWhenMissing()
+        {
+            string opened = _install.PathOf("explorer.log");
+            Environment.SetEnvironmentVariable("EXPLORER_LOG", opened);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(StandInInstall.Root, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Directory.Delete(_install.PathOf(@"Logs\Proxy"));
+            Start();
+
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcLog", 0);
+            Assert.True(FormHost.Wait(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 1, 10));
+            _host.ClickCell("dgv", "dataGridView1_CellContentClick", "dgcLog", 2);
+            Assert.True(FormHost.Wait(() => File.ReadAllLines(opened).Length == 2, 10));
+            Assert.Equal(new[] { _install.PathOf(@"Logs\Service"), _install.PathOf("ServiceMonitor") },
+                File.ReadAllLines(opened).Select(l => l.TrimEnd('/')));
+        }
+
+        [Fact]
+        public void RunModeSwitch_StartsExesOfAutomaticEntries_AndStopsThemGoingBack()
+        {
+            EditConfig(c => c.Descendants("add").First(e => (string)e.Attribute("key") == "RunMode").SetAttributeValue("value", "Service"));
+            Start();
+            Assert.True(FormHost.Wait(() => Status().SequenceEqual(new[] { "停止", "停止", "停止", "停止" }), 10));
+
+            _host.Call("btnChange_Click", null, EventArgs.Empty);
+            Assert.True(FormHost.Wait(() => Runs(@"Service\WebApi.exe") && Runs(@"MySql\bin\mysqld.exe") && Runs(@"ROMPrintService\ROMPrintService.exe"), 10));
+            Assert.False(Runs(@"Service\Proxy.exe"));
+
+            _host.Call("btnChange_Click", null, EventArgs.Empty);
+            Assert.Equal("服务", _host.Get("lblRunModel.Text"));
+            Assert.True(FormHost.Wait(() => !Runs(@"Service\WebApi.exe") && !Runs(@"MySql\bin\mysqld.exe") && !Runs(@"ROMPrintService\ROMPrintService.exe"), 10));
         }
     }
 }
