@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using DALLALIN.RMS.Data.Application;
-using DALLALIN.RMS.Data.Domain.ApplicationModels;
 using System.Data;
-using DALLALIN.RMS.UpgradeClient.Export;
-using DALLALIN.RMS.UpdateService;
 using MySql.Data.MySqlClient;
 using System.IO;
 using System.Data.SqlClient;

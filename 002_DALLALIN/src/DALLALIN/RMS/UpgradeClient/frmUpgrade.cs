@@ -10,7 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DALLALIN.RMS.UpgradeClient.Models;
-using DALLALIN.RMS.UpgradeClient.Models.Enums;
+using static DALLALIN.RMS.UpgradeClient.Models.Enums;
 
 namespace DALLALIN.RMS.UpgradeClient
 {
