@@ -22,6 +22,13 @@ cp -r "$monitor/bin/Debug/net48/." "$dir/ServiceMonitor/"
 rm -rf "$dir/ServiceMonitor/Log" "$dir/ServiceMonitor/ServiceMonitor.dt" "$dir/ServiceMonitor/RunMode.dt"
 sed -i 's#<add key="RunMode" value="[^"]*" />#<add key="RunMode" value="Exe" />#' "$dir/ServiceMonitor/ServiceMonitor.exe.config"
 
+# UpgradeClient, built.
+client="$root/002_DALLALIN"
+[ -f "$client/bin/Debug/net48/UpgradeClient.exe" ] || dotnet build "$client/UpgradeClient.csproj" -nologo -v q
+mkdir -p "$dir/UpgradeClient"
+cp -r "$client/bin/Debug/net48/." "$dir/UpgradeClient/"
+rm -rf "$dir/UpgradeClient/log" "$dir/UpgradeClient/Download"
+
 # The watched programs: one native stand-in copied to each path; libshell32.so beside ServiceMonitor.
 mkdir -p "$dir/Service/Data" "$dir/MySql/bin" "$dir/MySql/data" "$dir/Logs/Service" "$dir/Logs/Proxy" \
     "$dir/POS" "$dir/DCB" "$dir/KitPrt" "$dir/ROMPrintService"
@@ -30,6 +37,9 @@ for exe in Service/Proxy.exe MySql/bin/mysqld.exe ROMPrintService/ROMPrintServic
     cp "$dir/Service/WebApi.exe" "$dir/$exe"
 done
 gcc -O2 -shared -fPIC -o "$dir/ServiceMonitor/libshell32.so" "$stubs/shell32.c" -lpthread
+for part in POS Service ServiceMonitor; do
+    echo "$part 6.0.0" > "$dir/$part/version.txt"
+done
 cp "$stubs/mysqladmin" "$dir/MySql/bin/mysqladmin"
 cp "$stubs/mysqladmin" "$dir/MySql/bin/mysqlAdmin"
 ln -sf "$(command -v mariadb || command -v mysql)" "$dir/MySql/bin/mysql.exe"
@@ -93,7 +103,9 @@ INSERT INTO system_config(\`key\`, \`value\`, remark) VALUES
   ('shop_key', 'key-S0001', '门店密钥'),
   ('is_registered', '1', '是否已注册'),
   ('db_use_version', '6.0.0', '数据库使用版本'),
-  ('db_version', '600', '数据库版本');
+  ('db_version', '600001', '数据库版本');
 REPLACE INTO dictionary_data(data_type, data_key, data_value, status_code) VALUES (0, 'api_run_flag', '1', 1);
 SQL
+mysql "$db" < "$client/src/DALLALIN/RMS/UpgradeClient/UpgradeBill.sql"
+mysql "$db" -e "DELETE FROM auto_upgrade_bill_log; DELETE FROM auto_upgrade_bill; DROP TABLE IF EXISTS upgrade_sample;"
 echo "RMS stand-in install laid out in $dir (database $db, user $dbuser)"
