@@ -48,11 +48,11 @@ namespace DALLALIN.RMS.UpgradeClient {
                     // Empty folders get an entry ending in a backslash so the folder still exists
                     // after extraction.
                     if (Directory.GetFileSystemEntries(file).Length == 0) {//如果为空文件夹
-                        ZipEntry empty_entry = new ZipEntry(parentPath + file.Substring(file.LastIndexOf("\\") + 1) + "\\");
+                        ZipEntry empty_entry = new ZipEntry(parentPath + Path.GetFileName(file) + "\\");
                         s.PutNextEntry(empty_entry);
                     } else {
                         string pPath = parentPath;
-                        pPath += file.Substring(file.LastIndexOf("\\") + 1);
+                        pPath += Path.GetFileName(file);
                         pPath += "\\";
                         ZipSetp(file, s, pPath, except);
                     }
@@ -63,7 +63,7 @@ namespace DALLALIN.RMS.UpgradeClient {
                         // memory; a single Read is assumed to fill the buffer.
                         byte[] buffer = new byte[fs.Length];
                         fs.Read(buffer, 0, buffer.Length);
-                        string fileName = parentPath + file.Substring(file.LastIndexOf("\\") + 1);
+                        string fileName = parentPath + Path.GetFileName(file);
                         ZipEntry entry = new ZipEntry(fileName);
                         entry.DateTime = DateTime.Now;
                         entry.Size = fs.Length;
