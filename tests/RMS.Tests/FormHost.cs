@@ -17,11 +17,22 @@ namespace DALLALIN.RMS.Tests
     /// </summary>
     public class FormHost : MarshalByRefObject, IDisposable
     {
+        private const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private AppDomain _domain;
         private FormHost _remote;
         private Form _form;
+        private Thread _uiThread;
 
         public static FormHost Start(string install, string folder, string exe)
+        {
+            var host = new FormHost { _domain = CreateDomain(install, folder, exe) };
+            host._remote = (FormHost)host._domain.CreateInstanceFromAndUnwrap(typeof(FormHost).Assembly.Location, typeof(FormHost).FullName);
+            host._remote.Run(Path.Combine(install, folder, exe));
+            return host;
+        }
+
+        /// <summary>A domain whose base folder and config are those of the program's folder of the install.</summary>
+        public static AppDomain CreateDomain(string install, string folder, string exe)
         {
             string dir = Path.Combine(install, folder);
             var setup = new AppDomainSetup
@@ -29,21 +40,29 @@ namespace DALLALIN.RMS.Tests
                 ApplicationBase = dir + Path.DirectorySeparatorChar,
                 ConfigurationFile = Path.Combine(dir, exe + ".config")
             };
-            var host = new FormHost { _domain = AppDomain.CreateDomain(folder, null, setup) };
-            host._remote = (FormHost)host._domain.CreateInstanceFromAndUnwrap(typeof(FormHost).Assembly.Location, typeof(FormHost).FullName);
-            host._remote.Run(Path.Combine(dir, exe));
-            return host;
+            return AppDomain.CreateDomain(folder, null, setup);
         }
 
+        /// <summary>
+        /// "exit DIR FOLDER EXE": starts the program and clicks the tray menu's 退出.
+        /// "message DIR FOLDER EXE": starts the program and prints the first message box it shows.
+        /// Returns 3 when the program did not end the process.
+        /// </summary>
         public static int Main(string[] args)
         {
-            if (args.Length == 4 && args[0] == "exit")
+            using (var host = Start(args[1], args[2], args[3]))
             {
-                using (var host = Start(args[1], args[2], args[3]))
+                if (args[0] == "exit")
                 {
                     host.Call("tsmiExit_Click", null, EventArgs.Empty);
-                    Thread.Sleep(10000);
                 }
+                else
+                {
+                    // Read before closing: closing it lets the program go on and end the process.
+                    Console.WriteLine(host.TakeMessageBox(30, false));
+                    host.TakeMessageBox(5);
+                }
+                Thread.Sleep(10000);
             }
             return 3;
         }
@@ -51,10 +70,10 @@ namespace DALLALIN.RMS.Tests
         public void Run(string exePath)
         {
             Assembly program = Assembly.LoadFrom(exePath);
-            var thread = new Thread(() => program.EntryPoint.Invoke(null, null));
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
+            _uiThread = new Thread(() => program.EntryPoint.Invoke(null, null));
+            _uiThread.SetApartmentState(ApartmentState.STA);
+            _uiThread.IsBackground = true;
+            _uiThread.Start();
             if (!Wait(() => (_form = Application.OpenForms.Cast<Form>().FirstOrDefault()) != null && _form.IsHandleCreated, 30))
             {
                 throw new TimeoutException("the main form did not open");
@@ -100,8 +119,8 @@ namespace DALLALIN.RMS.Tests
                 PropertyInfo property = null;
                 for (; type != null && field == null && property == null; type = type.BaseType)
                 {
-                    field = type.GetField(part, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    property = field == null ? type.GetProperty(part, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) : null;
+                    field = type.GetField(part, AnyMember);
+                    property = field == null ? type.GetProperty(part, AnyMember) : null;
                 }
                 target = field != null ? field.GetValue(target) : property.GetValue(target, null);
             }
@@ -149,10 +168,21 @@ namespace DALLALIN.RMS.Tests
                 }
                 else
                 {
-                    target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+                    target.GetType().GetField(name, AnyMember).SetValue(target, value);
                 }
                 return null;
             });
+        }
+
+        /// <summary>Sets a member path of the main form on the UI thread; returns at once (for modal dialogs).</summary>
+        public void PostSet(string member, object value)
+        {
+            if (_remote != null)
+            {
+                _remote.PostSet(member, value);
+                return;
+            }
+            _form.BeginInvoke(new Action(() => Set(null, member, value)));
         }
 
         /// <summary>Column of the main form's grid, one string a row.</summary>
@@ -160,6 +190,17 @@ namespace DALLALIN.RMS.Tests
         {
             return _remote != null ? _remote.Column(grid, column) : (string[])OnUi(() =>
                 ((DataGridView)Member(_form, grid)).Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray());
+        }
+
+        /// <summary>Calls a method of the main form on the UI thread; returns at once (for modal dialogs).</summary>
+        public void Post(string method, params object[] args)
+        {
+            if (_remote != null)
+            {
+                _remote.Post(method, args);
+                return;
+            }
+            _form.BeginInvoke(new Action(() => _form.GetType().GetMethod(method, AnyMember).Invoke(_form, args)));
         }
 
         /// <summary>Calls a method of the main form on the UI thread and waits for it.</summary>
@@ -170,7 +211,7 @@ namespace DALLALIN.RMS.Tests
                 _remote.Call(method, args);
                 return;
             }
-            OnUi(() => _form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(_form, args));
+            OnUi(() => _form.GetType().GetMethod(method, AnyMember).Invoke(_form, args));
         }
 
         /// <summary>
@@ -239,11 +280,11 @@ namespace DALLALIN.RMS.Tests
         }
 
         /// <summary>Waits for a message box, closes it and returns its text (null when none came).</summary>
-        public string TakeMessageBox(int seconds)
+        public string TakeMessageBox(int seconds, bool close = true)
         {
             if (_remote != null)
             {
-                return _remote.TakeMessageBox(seconds);
+                return _remote.TakeMessageBox(seconds, close);
             }
             string text = null;
             Wait(() => (text = (string)OnUi(() =>
@@ -253,7 +294,10 @@ namespace DALLALIN.RMS.Tests
                 {
                     return null;
                 }
-                box.Close();
+                if (close)
+                {
+                    box.Close();
+                }
                 return Member(box, "msgbox_text");
             })) != null, seconds);
             return text;
@@ -264,17 +308,41 @@ namespace DALLALIN.RMS.Tests
             return null;
         }
 
+        /// <summary>
+        /// Ends the program's message loop, so that unloading its domain does not abort the UI
+        /// thread (the program would show that abort in a message box and never return).
+        /// </summary>
+        public void Stop()
+        {
+            try
+            {
+                _form.BeginInvoke(new Action(Application.ExitThread));
+                _uiThread.Join(3000);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
         public void Dispose()
         {
             if (_domain != null)
             {
-                try
+                _remote.Stop();
+                AppDomain domain = _domain;
+                var unload = new Thread(() =>
                 {
-                    AppDomain.Unload(_domain);
-                }
-                catch (Exception)
-                {
-                }
+                    try
+                    {
+                        AppDomain.Unload(domain);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                });
+                unload.IsBackground = true;
+                unload.Start();
+                unload.Join(15000);
                 _domain = null;
             }
         }
