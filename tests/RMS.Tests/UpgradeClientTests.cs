@@ -80,6 +80,20 @@ namespace DALLALIN.RMS.Tests
             File.WriteAllText(bills, edit(File.ReadAllText(bills)));
         }
 
+        private void StartWithOffer()
+        {
+            Start();
+            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
+        }
+
+        /// <summary>开始下载 with 下载完成自动开始升级 off, until 开始升级 is offered.</summary>
+        private void Download()
+        {
+            _host.Set(null, "chkAutoRun.Checked", false);
+            _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
+            Assert.True(FormHost.Wait(() => _host.Get("btnBeginDown.Text") == "开始升级", 20), _host.Get("lblProcss.Text"));
+        }
+
         private string Tip()
         {
             return _host.Get("lblVersionTip.Text");
@@ -133,8 +147,7 @@ namespace DALLALIN.RMS.Tests
         [Fact]
         public void Check_StoresOfferedBill_AndOffersDownload()
         {
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
+            StartWithOffer();
             Assert.Equal("True", _host.Get("pnlDown.Enabled"));
             Assert.Equal("开始下载", _host.Get("btnBeginDown.Text"));
             Assert.Equal("1", Convert.ToString(Sql("SELECT upgrade_status FROM auto_upgrade_bill WHERE bill_id=101")));
@@ -172,11 +185,8 @@ namespace DALLALIN.RMS.Tests
         [Fact]
         public void Download_ChecksMd5_AndOffersUpgrade()
         {
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
-            _host.Set(null, "chkAutoRun.Checked", false);
-            _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
-            Assert.True(FormHost.Wait(() => _host.Get("btnBeginDown.Text") == "开始升级", 20), _host.Get("lblProcss.Text"));
+            StartWithOffer();
+            Download();
             Assert.Equal("升级包下载完成！", _host.Get("lblProcss.Text"));
             Assert.Equal("3", Convert.ToString(Sql("SELECT upgrade_status FROM auto_upgrade_bill WHERE bill_id=101")));
             Assert.Equal(new[] { "101\t2\t0\t", "101\t3\t0\t" }, Received("statuses.txt").Distinct());
@@ -186,8 +196,7 @@ namespace DALLALIN.RMS.Tests
         public void Download_WithWrongMd5_IsReported_AndPanelReset()
         {
             EditBill(b => b.Replace("\"Package\"", "\"UpgradePackerMd5\": \"0123456789abcdef0123456789abcdef\", \"Package\""));
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
+            StartWithOffer();
             _host.Set(null, "chkAutoRun.Checked", false);
             _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
             Assert.True(FormHost.Wait(() => Convert.ToInt32(Sql("SELECT COUNT(*) FROM auto_upgrade_bill_log WHERE content LIKE '下载的文件MD5%不正确%'")) > 0, 20));
@@ -199,8 +208,7 @@ namespace DALLALIN.RMS.Tests
         [Fact]
         public void AutoRunCheckBox_AsksToCloseClients_AndStoresChoice()
         {
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
+            StartWithOffer();
             _host.Set(null, "chkAutoRun.Checked", false);
             Assert.True(FormHost.Wait(() => Convert.ToString(Sql("SELECT down_complete_run FROM auto_upgrade_bill WHERE bill_id=101")) == "0", 5));
 
@@ -222,11 +230,8 @@ namespace DALLALIN.RMS.Tests
         [Fact]
         public void BillLogLines_ReachDatabase_ThenServer()
         {
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
-            _host.Set(null, "chkAutoRun.Checked", false);
-            _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
-            Assert.True(FormHost.Wait(() => _host.Get("btnBeginDown.Text") == "开始升级", 20));
+            StartWithOffer();
+            Download();
             Assert.Equal(1, Convert.ToInt32(Sql("SELECT COUNT(*) FROM auto_upgrade_bill_log WHERE content='开始下载'")));
             Assert.True(FormHost.Wait(() => Convert.ToInt32(Sql("SELECT COUNT(*) FROM auto_upgrade_bill_log WHERE is_uploaded=0")) == 0, 15));
             Assert.Contains("101\t开始下载", Received("logs.txt"));
@@ -252,11 +257,8 @@ namespace DALLALIN.RMS.Tests
         [Fact]
         public void StartUpgrade_AsksToCloseClients_ThenBacksOutAtStopServices()
         {
-            Start();
-            Assert.True(FormHost.Wait(() => Tip() == "可用升级版本：6.1.0(610001)", 20), Tip());
-            _host.Set(null, "chkAutoRun.Checked", false);
-            _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
-            Assert.True(FormHost.Wait(() => _host.Get("btnBeginDown.Text") == "开始升级", 20));
+            StartWithOffer();
+            Download();
 
             _host.Post("btnBeginDown_Click", null, EventArgs.Empty);
             Assert.True(FormHost.Wait(() => _host.Forms().Contains("frmConfrimExitClient"), 10));
