@@ -38,22 +38,16 @@ namespace DALLALIN.RMS.Tests
             return Path.Combine(Dir, relative.Replace('\\', '/'));
         }
 
-        public static string Exec(string file, string arguments, string input = null)
+        public static string Exec(string file, string arguments)
         {
             var psi = new ProcessStartInfo(file, arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                RedirectStandardInput = input != null
+                RedirectStandardError = true
             };
             using (Process p = Process.Start(psi))
             {
-                if (input != null)
-                {
-                    p.StandardInput.Write(input);
-                    p.StandardInput.Close();
-                }
                 string output = p.StandardOutput.ReadToEnd();
                 string error = p.StandardError.ReadToEnd();
                 p.WaitForExit();
