@@ -118,6 +118,15 @@ namespace DALLALIN.RMS.Tests
             Assert.True(FormHost.Wait(() => _host.Get("btnChange.Text").EndsWith("(8)"), 5), _host.Get("btnChange.Text"));
             Assert.True(FormHost.Wait(() => _host.Get("btnChange.Enabled") == "True", 15));
             Assert.Equal("切换为 EXE 模式", _host.Get("btnChange.Text"));
+
+            // A second save in the same run keeps the monitor list, and a new start shows it again.
+            _host.Call("btnChange_Click", null, EventArgs.Empty);
+            Assert.Equal("Exe", AppSetting("RunMode"));
+            Assert.Equal(new[] { "WebApi", "Mysql", "Proxy", "ROMPrintService" },
+                XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config")).Descendants("services").Elements("add").Select(e => (string)e.Attribute("name")));
+            _host.Dispose();
+            Start();
+            Assert.Equal(new[] { "WebApi", "Mysql", "Proxy", "ROMPrintService" }, _host.Column("dgv", "dgcServiceName"));
         }
 
         [Fact]

@@ -13,6 +13,14 @@ namespace DALLALIN.RMS.ServiceMonitor.Configs
         {
             get { return (MonitorServiceCollection)this["services"]; }
         }
+
+        /// <summary>
+        /// 每次保存都写出整个节：mono 以 Modified 方式保存时会丢掉自上次保存后未改动的节
+        /// </summary>
+        protected override string SerializeSection(ConfigurationElement parentElement, string name, ConfigurationSaveMode saveMode)
+        {
+            return base.SerializeSection(parentElement, name, ConfigurationSaveMode.Full);
+        }
     }
 
     /// <summary>
