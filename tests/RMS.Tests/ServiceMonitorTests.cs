@@ -27,24 +27,26 @@ namespace DALLALIN.RMS.Tests
             return _host.Column("dgv", "dgcStatus");
         }
 
+        private XDocument Config()
+        {
+            return XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"));
+        }
+
         private XElement MonitorEntry(string name)
         {
-            return XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"))
-                .Descendants("add").First(e => (string)e.Attribute("name") == name);
+            return Config().Descendants("add").First(e => (string)e.Attribute("name") == name);
         }
 
         private string AppSetting(string key)
         {
-            return (string)XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"))
-                .Descendants("add").First(e => (string)e.Attribute("key") == key).Attribute("value");
+            return (string)Config().Descendants("add").First(e => (string)e.Attribute("key") == key).Attribute("value");
         }
 
         private void EditConfig(Action<XDocument> edit)
         {
-            string path = _install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config");
-            var config = XDocument.Load(path);
+            var config = Config();
             edit(config);
-            config.Save(path);
+            config.Save(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config"));
         }
 
         private void SetStartMode(string name, int startMode)
@@ -123,7 +125,7 @@ namespace DALLALIN.RMS.Tests
             _host.Call("btnChange_Click", null, EventArgs.Empty);
             Assert.Equal("Exe", AppSetting("RunMode"));
             Assert.Equal(new[] { "WebApi", "Mysql", "Proxy", "ROMPrintService" },
-                XDocument.Load(_install.PathOf(@"ServiceMonitor\ServiceMonitor.exe.config")).Descendants("services").Elements("add").Select(e => (string)e.Attribute("name")));
+                Config().Descendants("services").Elements("add").Select(e => (string)e.Attribute("name")));
             _host.Dispose();
             Start();
             Assert.Equal(new[] { "WebApi", "Mysql", "Proxy", "ROMPrintService" }, _host.Column("dgv", "dgcServiceName"));

@@ -79,8 +79,7 @@ namespace DALLALIN.RMS.UpgradeClient
 
         private void DownloadFile(string fileName)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(_url);
-            using (WebResponse response = request.GetResponse())
+            using (WebResponse response = HttpRequestUtil.SendByWebRequest(_url, (byte[])null, 0, false, null))
             using (Stream st = response.GetResponseStream())
             using (Stream so = new FileStream(fileName, FileMode.Create))
             {
