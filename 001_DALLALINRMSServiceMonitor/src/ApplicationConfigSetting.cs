@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 
 namespace DALLALIN.RMS.ServiceMonitor
@@ -82,8 +83,9 @@ namespace DALLALIN.RMS.ServiceMonitor
                     // startup instead of the one just saved.
                     ConfigurationManager.RefreshSection("appSettings");
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LogUtil.Error("保存配置项" + configKey + "发生异常", ex);
                 }
             }
         }

@@ -65,9 +65,9 @@ namespace DALLALIN.RMS.ServiceMonitor
             builder.CharacterSet = "utf8";
             builder.AllowZeroDateTime = true;
             builder.MaximumPoolSize = 10000;
-            builder.Port = 0;
-            // TryParse sets port to 0 on failure, so "3306" gives 3306 but an empty box or "abc"
-            // leaves Port at 0.
+            builder.Port = 3306;
+            // TryParse sets port to 0 on failure, so "3306" gives 3306 and an empty box or "abc"
+            // leaves Port at the default 3306.
             uint port = 3306;
             if (uint.TryParse(this.txtPort.Text, out port))
                 builder.Port = port;

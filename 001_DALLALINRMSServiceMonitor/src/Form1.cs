@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using DALLALIN.RMS.ServiceMonitor.Configs;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
@@ -122,7 +123,7 @@ namespace DALLALIN.RMS.ServiceMonitor
         private List<TempServiceInfo> _monitorServiceList;
         private List<KeyValuePair<int, string>> _startMode;
         private RunMode _currentMode;//当前监控方式:服务/exe
-        private Dictionary<int, int> _currentServiceStatusDic;
+        private ConcurrentDictionary<int, int> _currentServiceStatusDic;
         private const int _checkServiceStatusTimerInterval = 2000;//服务状态定时检查间隔时间(毫秒)
         private bool _isCheckServiceStatusIng = false;
         private bool _isOnlyService = true;
@@ -144,7 +145,7 @@ namespace DALLALIN.RMS.ServiceMonitor
             InitStartModeDic();
             ReadServiceInfo();
             ReadServiceRunMode();
-            _currentServiceStatusDic = new Dictionary<int, int>();
+            _currentServiceStatusDic = new ConcurrentDictionary<int, int>();
             Task.Factory.StartNew(CheckServiceStatusTimerTask);
             Task.Factory.StartNew(AutoStartServiceTask);
 
@@ -377,7 +378,7 @@ namespace DALLALIN.RMS.ServiceMonitor
             if (printServiceKey != null)
             {
                 int isInstall;
-                int.TryParse(printServiceKey.GetValue("IsInstall").ToString(), out isInstall);
+                int.TryParse(Convert.ToString(printServiceKey.GetValue("IsInstall")), out isInstall);
                 var path = printServiceKey.GetValue("InstallPath");
                 if (isInstall == 1 && path != null)
                 {
@@ -531,13 +532,15 @@ namespace DALLALIN.RMS.ServiceMonitor
             if ((sender as DataGridView).CurrentCell.GetType().Name == "DataGridViewComboBoxCell")
             {
                 var comboBox = e.Control as ComboBox;
+                // The grid reuses its editing control, so the handler is removed before it is added.
+                comboBox.SelectedIndexChanged -= comboBox_SelectedIndexChanged;
                 comboBox.SelectedIndexChanged += comboBox_SelectedIndexChanged;
             }
         }
 
         /// <summary>
         /// Stores the chosen start mode as the combo index plus 1. The config is saved only when
-        /// the value actually changed, and a failed save is ignored.
+        /// the value actually changed, and a failed save is logged.
         /// </summary>
         private void comboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
@@ -554,8 +557,9 @@ namespace DALLALIN.RMS.ServiceMonitor
             {
                 config.Save(ConfigurationSaveMode.Modified);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogUtil.Error("保存启动方式发生异常", ex);
             }
         }
 
@@ -652,7 +656,7 @@ namespace DALLALIN.RMS.ServiceMonitor
             if (mode == null)
             {
                 // When the key is missing, it is appended to ServiceMonitor.exe.config with the
-                // value "Service", so later runs and btnChange_Click find it.
+                // value "Service", so later runs find it.
                 XElement element = XElement.Load(Path.Combine(Application.StartupPath, "ServiceMonitor.exe.config"));
                 XElement addElement = new XElement("add");
                 addElement.SetAttributeValue("key", "RunMode");
@@ -1007,7 +1011,7 @@ namespace DALLALIN.RMS.ServiceMonitor
                                 try
                                 {
                                     service.Start();
-                                    lblError.Text = "";
+                                    this.Invoke(new Action(() => lblError.Text = ""));
                                 }
                                 catch (Exception ex)
                                 {
@@ -1161,20 +1165,27 @@ namespace DALLALIN.RMS.ServiceMonitor
 
         /// <summary>
         /// The order matters: the countdown starts before the switch, and the new mode is written
-        /// to config only after RunModeChange has updated _currentMode. A failed save is ignored.
+        /// to config only after RunModeChange has updated _currentMode. A failed save is logged.
         /// </summary>
         private void btnChange_Click(object sender, EventArgs e)
         {
             ReStartChangeWait();
             RunModeChange();
             SetCurrentModeRemark();
+            // A RunMode key that ReadServiceRunMode appended to the file is not in the configuration
+            // opened before it, so it is added here.
+            if (config.AppSettings.Settings["RunMode"] == null)
+            {
+                config.AppSettings.Settings.Add("RunMode", "Service");
+            }
             config.AppSettings.Settings["RunMode"].Value = _currentMode == RunMode.Service ? "Service" : "Exe";
             try
             {
                 config.Save(ConfigurationSaveMode.Modified);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogUtil.Error("保存运行模式发生异常", ex);
             }
         }
 
@@ -1244,7 +1255,7 @@ namespace DALLALIN.RMS.ServiceMonitor
         {
             try
             {
-                var batFile = CreateTempServiceBatFile(_currentMode == RunMode.Service ? true : false);
+                var batFile = CreateTempServiceBatFile(_currentMode == RunMode.Service ? false : true);
                 if (_currentMode == RunMode.Service)
                 {
                     RunBat(batFile);

@@ -151,9 +151,12 @@ namespace DALLALIN.RMS.Tests
 
             _host.Set("DBConfigForm", "txtDBPwd.Text", password);
             _host.Set("DBConfigForm", "txtDBName.Text", "rms_edited");
+            _host.Set("DBConfigForm", "txtPort.Text", "");
             _host.ClickButton("DBConfigForm", "btnOK");
             Assert.True(FormHost.Wait(() => !_host.Forms().Contains("DBConfigForm"), 10));
             Assert.Contains("database=rms_edited", XDocument.Load(settings).Root.Element("DBConnectionString").Value);
+            // An empty port box keeps MySQL's default port.
+            Assert.Contains("port=3306", XDocument.Load(settings).Root.Element("DBConnectionString").Value);
         }
 
         [Fact]
@@ -268,13 +271,17 @@ namespace DALLALIN.RMS.Tests
             EditConfig(c => c.Descendants("add").First(e => (string)e.Attribute("key") == "RunMode").SetAttributeValue("value", "Service"));
             Start();
             Assert.True(FormHost.Wait(() => Status().SequenceEqual(new[] { "停止", "停止", "停止", "停止" }), 10));
+            // temp.bat is written beside the running executable, here the test host's.
+            string batFile = Path.Combine(System.Windows.Forms.Application.StartupPath, "temp.bat");
 
             _host.Call("btnChange_Click", null, EventArgs.Empty);
+            Assert.Contains("sc config \"RMSMySQL\" start= demand", File.ReadAllText(batFile));
             Assert.True(FormHost.Wait(() => Runs(@"Service\WebApi.exe") && Runs(@"MySql\bin\mysqld.exe") && Runs(@"ROMPrintService\ROMPrintService.exe"), 10));
             Assert.False(Runs(@"Service\Proxy.exe"));
 
             _host.Call("btnChange_Click", null, EventArgs.Empty);
             Assert.Equal("服务", _host.Get("lblRunModel.Text"));
+            Assert.Contains("sc config \"RMSMySQL\" start= auto", File.ReadAllText(batFile));
             Assert.True(FormHost.Wait(() => !Runs(@"Service\WebApi.exe") && !Runs(@"MySql\bin\mysqld.exe") && !Runs(@"ROMPrintService\ROMPrintService.exe"), 10));
         }
     }
