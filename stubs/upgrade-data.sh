@@ -12,7 +12,7 @@ dir=$(cd "$1" && pwd)
 work=$(mktemp -d)
 trap 'rm -rf "$work"' EXIT
 
-# Upgrate.xml: two steps, 6.0.0 -> 6.0.5 -> 6.1.0, each with SQL and changed files.
+# Upgrate.xml: two steps, 6.0.0 -> 6.0.5 -> 6.1.0, each with SQL, a batch file and changed files.
 cat > "$work/Upgrate.xml" <<XML
 <?xml version="1.0" encoding="utf-8"?>
 <Upgrates>
@@ -29,6 +29,12 @@ INSERT INTO upgrade_sample(version) VALUES ('$version');
 UPDATE system_config SET \`value\`='$version' WHERE \`key\`='db_use_version';
 UPDATE system_config SET \`value\`='$sub' WHERE \`key\`='db_version';
 SQL
+    # The step's batch file, written to run here as a shell script; it prints more than a pipe holds.
+    cat > "$work/$name/$name.bat" <<BAT
+#!/bin/sh
+seq 1 20000
+echo "$version" > "\$(dirname "\$0")/bat-ran.txt"
+BAT
     echo "POS $version" > "$work/$name/POS/version.txt"
     echo "Service $version" > "$work/$name/Service/version.txt"
     echo "ServiceMonitor $version" > "$work/$name/ServiceMonitor/version.txt"

@@ -125,6 +125,8 @@ namespace DALLALIN.RMS.Tests
             Directory.Delete(key, true);
             Assert.Equal("未检测到有安装服务", MessageOfOwnProcess());
             Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"), registration.Replace("name=\"IsInstall\"", "name=\"Other\""));
+            Assert.Equal("未检测到有安装服务", MessageOfOwnProcess());
             File.WriteAllText(Path.Combine(key, "values.xml"), registration);
 
             Sql("UPDATE system_config SET `value`='0' WHERE `key`='is_registered'");
@@ -291,6 +293,7 @@ namespace DALLALIN.RMS.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(package));
                 File.Copy(Path.Combine(_data, "packages", "upgrade-6.1.0.zip"), package);
                 Assert.Equal(new[] { "6.0.0>6.0.5", "6.0.5>6.1.0" }, steps.Upgrade(package, "6.0.0"));
+                Assert.Equal("6.1.0", File.ReadAllText(_install.PathOf(@"UpgradeClient\Download\" + flag + @"\step2\bat-ran.txt")).Trim());
                 Assert.Equal("6.1.0", Sql("SELECT `value` FROM system_config WHERE `key`='db_use_version'"));
                 Assert.Equal("610001", Sql("SELECT `value` FROM system_config WHERE `key`='db_version'"));
                 Assert.Equal(2, Convert.ToInt32(Sql("SELECT COUNT(*) FROM upgrade_sample")));

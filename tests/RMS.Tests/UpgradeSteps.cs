@@ -46,11 +46,17 @@ namespace DALLALIN.RMS.Tests
             typeof(UpgradeHandle).GetField("_upgradeZipFile", AnyMember).SetValue(null, zip);
             typeof(UpgradeHandle).GetField("_unZipFileDir", AnyMember).SetValue(null, dir);
             ZipHelper.UnZip(zip.FullName, dir.FullName, true);
+            // A step's batch file runs here as a shell script, which needs the execute bit.
+            foreach (FileInfo bat in dir.GetFiles("*.bat", SearchOption.AllDirectories))
+            {
+                StandInInstall.Exec("chmod", "+x " + bat.FullName);
+            }
             var list = (List<UpgradeInfo>)Call(typeof(UpgradeHandle), null, "GetUpgradeInfos");
             Call(typeof(UpgradeHandle), _handle, "CreateServiceUpgradeIndex", list.OrderByDescending(o => o.UpdateIndex).First());
             var run = new List<string>();
             for (int i = list.FindIndex(o => o.Source == currentVersion); i < list.Count; i++)
             {
+                Call(typeof(UpgradeHandle), _handle, "ExeBatFile", list[i]);
                 Call(typeof(UpgradeHandle), _handle, "ExeSqlFile", list[i]);
                 UpgradeHandle.RecoveryFiles(list[i]);
                 run.Add(list[i].Source + ">" + list[i].Destination);

@@ -293,7 +293,7 @@ namespace DALLALIN.RMS.UpgradeClient
             try
             {
                 // The parse here only validates the input: an invalid ip throws into the empty
-                // catch and falls through to ips[0].
+                // catch and falls through to ips[0], or "" when no address was found.
                 System.Net.IPAddress.Parse(ip);
                 string ipSegment = ip.Substring(0, ip.LastIndexOf(".") + 1);
                 foreach(string ipTemp in ips)
@@ -308,7 +308,7 @@ namespace DALLALIN.RMS.UpgradeClient
             {
  
             }
-            return ips[0];
+            return ips.Count > 0 ? ips[0] : string.Empty;
         }
 
         public static List<string> GetIPs(string hostName)
@@ -459,6 +459,7 @@ namespace DALLALIN.RMS.UpgradeClient
                     }
                     oldip = ipaa.Next;
                 }
+                Marshal.FreeHGlobal(ptrBuffers);
             }
             catch
             {
@@ -511,10 +512,10 @@ namespace DALLALIN.RMS.UpgradeClient
             if (!string.IsNullOrEmpty(param))
             {
 
-                // Adds "?" unless the URL already ends with it. A URL that already has a query
-                // string still gets "?" added rather than "&".
+                // Adds "?" unless the URL already ends with it, or "&" when the URL already has a
+                // query string.
                 if (!url.EndsWith("?"))
-                    url += "?";
+                    url += url.Contains("?") ? "&" : "?";
                 url += param;
             }
 
@@ -599,7 +600,7 @@ namespace DALLALIN.RMS.UpgradeClient
             // body. parameters must not be null in either case.
             if (httpMethod == "GET" && parameters.Count > 0)
             {
-                url = url + "?" + ToParamString(parameters);
+                url = url + (url.Contains("?") ? "&" : "?") + ToParamString(parameters);
             }
 
             var request = WebRequest.Create(url) as HttpWebRequest;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
@@ -135,11 +136,12 @@ namespace DALLALIN.RMS.UpgradeClient
                 try
                 {
                     // LoadSetting returns null when the file cannot be loaded. Dereferencing that
-                    // throws, and the catch turns it into an empty string.
+                    // throws, and the catch logs it and turns it into an empty string.
                     _connectionString = DALLALIN.RMS.UpgradeClient.Settings.LoadSetting(configPath).DBConnectionString;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LogUtil.Error("读取数据库连接配置出错：" + configPath, ex);
                     _connectionString = string.Empty;
                 }
             }

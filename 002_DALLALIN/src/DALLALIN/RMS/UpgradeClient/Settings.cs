@@ -88,15 +88,15 @@ namespace DALLALIN.RMS.UpgradeClient
                 {
                     return string.Empty;
                 }
-                // Splitting on '=' and ';' makes names and values alternate. Index 9 is therefore
-                // the value of the fifth key=value pair. This only works when the database entry
-                // is fifth in the connection string.
+                // Splitting on '=' and ';' makes names and values alternate, so the database name
+                // is the item after the "database" name, wherever that entry stands.
                 string[] dbItems = DBConnectionString.Split('=', ';');
-                if (dbItems.Length < 10)
+                int index = Array.FindIndex(dbItems, t => t.Trim().Equals("database", StringComparison.OrdinalIgnoreCase));
+                if (index < 0 || index + 1 >= dbItems.Length)
                 {
                     return string.Empty;
                 }
-                return dbItems[9];
+                return dbItems[index + 1];
             }
         }
 

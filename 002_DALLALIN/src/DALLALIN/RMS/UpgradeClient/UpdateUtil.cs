@@ -38,9 +38,9 @@ namespace DALLALIN.RMS.UpgradeClient {
                 object isStall = path.GetValue("IsInstall");
                 object installPath = path.GetValue("InstallPath");
                 int isInstall;
-                // isStall is dereferenced without a null check, so a key that exists but has no
-                // IsInstall value throws here.
-                int.TryParse(isStall.ToString(), out isInstall);
+                // A key that exists but has no IsInstall value reads as "" and counts as not
+                // installed.
+                int.TryParse(Convert.ToString(isStall), out isInstall);
                 // A path counts only when IsInstall parses to exactly 1 and InstallPath is
                 // present; otherwise the empty string tells callers the part is not installed.
                 if (isInstall == 1 && installPath != null) {
@@ -68,7 +68,7 @@ namespace DALLALIN.RMS.UpgradeClient {
                 int isInstall;
                 // Same IsInstall and InstallPath rule as GetServicePath, under the ROMPrintService
                 // key.
-                int.TryParse(isStall.ToString(), out isInstall);
+                int.TryParse(Convert.ToString(isStall), out isInstall);
                 if (isInstall == 1 && installPath != null) {
                     return installPath.ToString();
                 }
@@ -93,7 +93,7 @@ namespace DALLALIN.RMS.UpgradeClient {
                 object installPath = path.GetValue("InstallPath");
                 int isInstall;
                 // Same IsInstall and InstallPath rule as GetServicePath, under the DCB key.
-                int.TryParse(isStall.ToString(), out isInstall);
+                int.TryParse(Convert.ToString(isStall), out isInstall);
                 if (isInstall == 1 && installPath != null) {
                     return installPath.ToString();
                 }
@@ -118,7 +118,7 @@ namespace DALLALIN.RMS.UpgradeClient {
                 object installPath = path.GetValue("InstallPath");
                 int isInstall;
                 // Same IsInstall and InstallPath rule as GetServicePath, under the POS key.
-                int.TryParse(isStall.ToString(), out isInstall);
+                int.TryParse(Convert.ToString(isStall), out isInstall);
                 if (isInstall == 1 && installPath != null) {
                     return installPath.ToString();
                 }
@@ -143,7 +143,7 @@ namespace DALLALIN.RMS.UpgradeClient {
                 object installPath = path.GetValue("InstallPath");
                 int isInstall;
                 // Same IsInstall and InstallPath rule as GetServicePath, under the KitPrt key.
-                int.TryParse(isStall.ToString(), out isInstall);
+                int.TryParse(Convert.ToString(isStall), out isInstall);
                 if (isInstall == 1 && installPath != null) {
                     return installPath.ToString();
                 }
@@ -231,12 +231,14 @@ namespace DALLALIN.RMS.UpgradeClient {
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.FileName = fileName;
                 p.Start();
-                // Waiting for exit before reading a redirected stream can block if the child fills
-                // the output or error pipe.
+                // Standard output is drained in the background and standard error is read before
+                // the wait, so a batch file that fills either pipe cannot block.
+                p.BeginOutputReadLine();
+                string error = p.StandardError.ReadToEnd();
                 p.WaitForExit();
                 // Only standard error is returned, so a batch file that reports failure on
                 // standard output returns an empty string.
-                return p.StandardError.ReadToEnd();
+                return error;
             }
         }
     }

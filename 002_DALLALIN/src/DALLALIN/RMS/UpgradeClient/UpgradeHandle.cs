@@ -227,7 +227,7 @@ namespace DALLALIN.RMS.UpgradeClient
                     {
 
                         LogUtil.Error("升级完成，但启动服务失败", ex);
-                        SetMessage("升级完成，但启动服务失败，请手动启动", false);
+                        SetMessageInner("升级完成，但启动服务失败，请手动启动", false);
                     }
                 }
                 catch (Exception ex)
@@ -256,14 +256,17 @@ namespace DALLALIN.RMS.UpgradeClient
                         {
 
                             LogUtil.Error("回滚完成，但启动服务失败", ex1);
-                            SetMessage("回滚完成，但启动服务失败，请手动启动", false);
+                            SetMessageInner("回滚完成，但启动服务失败，请手动启动", false);
                         }
                     }
                     catch (Exception ex1)
                     {
 
                         LogUtil.Error("回滚失败", ex1);
-                        this.OnError("回滚失败：" + ex1.Message);
+                        if (this.OnError != null)
+                        {
+                            this.OnError("回滚失败：" + ex1.Message);
+                        }
                     }
 
                 }
@@ -616,9 +619,11 @@ namespace DALLALIN.RMS.UpgradeClient
                 process.StartInfo.RedirectStandardError = true;
                 process.StartInfo.CreateNoWindow = true;
                 process.Start();
-                // Waits at most 50 seconds. Standard error is read only after this wait.
-                process.WaitForExit(50000);
-                LogUtil.Debug("result " + process.StandardError.ReadToEnd());
+                // Waits at most 50 seconds. Standard error is read only when it has exited by then.
+                if (process.WaitForExit(50000))
+                {
+                    LogUtil.Debug("result " + process.StandardError.ReadToEnd());
+                }
             }
         }
 

@@ -529,6 +529,7 @@ namespace DALLALIN.RMS.UpgradeClient
                 }
                 so.Close();
                 st.Close();
+                myrp.Close();
                 AddLog("下载完成，升级包已保存到：" + filename, true);
                 if (CheckFileMD5(true))
                 {
@@ -667,7 +668,7 @@ namespace DALLALIN.RMS.UpgradeClient
             {
                 this.btnBeginDown.Text = "升级成功";
             }
-            while (true)//刷新显示数据
+            for (int times = 0; times < 100; times++)//刷新显示数据，数据库不可用时最多重试10秒
             {
                 try
                 {
